@@ -727,8 +727,7 @@ namespace MWExpertSystem
                 }
 
                 DesktopReporter.Instance.StopReporting();
-                // On shutdown this calls Start on the working set manager, not a stop.
-                WorkingSetManager.Instance.Start();
+                WorkingSetManager.Instance.Stop();
             }
 
             OnStop();

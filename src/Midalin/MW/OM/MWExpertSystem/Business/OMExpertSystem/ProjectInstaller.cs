@@ -11,7 +11,6 @@ using System;
 using System.Configuration.Install;
 using Microsoft.Win32;
 using Midalin.MW.OM.Business.Common;
-using Midalin.MW.OM.Business.Common.PerformanceCounters;
 using LANRITOR.Setup;
 using LANRITOR.Common;
 using System.IO;
