@@ -90,6 +90,8 @@ namespace Midalin.MW.SCInterface.RmmAgent.Automation
 				return;
 			}
 
+			// Waits for the end of both streams, which the timed wait does not.
+			process.WaitForExit();
 			ErrorCode = process.ExitCode;
 			ExecutionState = ErrorCode == 0 ? AutomationTaskState.Ok : AutomationTaskState.Failed;
 			lock (error) ErrorMessage = error.ToString();

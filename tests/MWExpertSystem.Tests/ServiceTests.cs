@@ -1,0 +1,73 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace MWExpertSystem.Tests
+{
+	public class ServiceTests
+	{
+		[Fact]
+		public void StartResyncsDevicesStartsSubsystemsAndStopsOnSigterm()
+		{
+			using (ServiceFolder folder = new ServiceFolder(true))
+			{
+				Guid agent = Guid.NewGuid(), device1 = Guid.NewGuid(), device2 = Guid.NewGuid();
+				folder.CreateDatabase(string.Format(
+					"INSERT INTO MWConfig VALUES ('InstallationID', '{0}'), ('ResyncDeviceGuids', 'true');" +
+					"INSERT INTO Device VALUES (1, NULL), (2, NULL);", agent));
+				File.WriteAllText(folder.Combine("ServiceCenter.xml"), string.Format(
+					"<ServiceCenter><Agent><AgentGuid>{0}</AgentGuid></Agent>" +
+					"<Device><AgentGuid>{0}</AgentGuid><DeviceID>1</DeviceID><DeviceGuid>{1}</DeviceGuid></Device>" +
+					"<Device><AgentGuid>{0}</AgentGuid><DeviceID>2</DeviceID><DeviceGuid>{2}</DeviceGuid></Device>" +
+					"</ServiceCenter>", agent, device1, device2));
+				folder.InstallKey("IsOML", "true");
+				File.WriteAllText(folder.Combine("hosts"), "127.0.0.1\tlocalhost\n");
+
+				StringBuilder output = new StringBuilder();
+				using (Process service = folder.StartMono("MWExpertSystem.exe", output))
+				{
+					try
+					{
+						for (int i = 0; i < 600 && !Read(output).Contains("AddLoopBack() Succeeded"); i++)
+						{
+							Thread.Sleep(100);
+						}
+						string started = Read(output);
+						Assert.Contains("AddLoopBack() Succeeded", started);
+						foreach (string component in new[] { "Asset.AssetMonitoringComponent", "Bandwidth.BandwidthMonitoringComponent",
+							"SnmpCounter.SnmpCounterMonitoringComponent", "Snmp.SnmpTrapMonitoringComponent", "Syslog.SyslogMonitoringComponent" })
+						{
+							Assert.Contains("Monitoring component started: Midalin.MW.OM.MWExpertSystem.Business.Monitoring." + component, started);
+						}
+						Assert.DoesNotContain("WindowsServiceMonitoringComponent", started);
+						Assert.Equal(device1 + "\n" + device2 + "\n", folder.Sqlite("SELECT DeviceGuid FROM Device ORDER BY DeviceID;"));
+						Assert.Equal("False\n", folder.Sqlite("SELECT Value FROM MWConfig WHERE Name = 'ResyncDeviceGuids';"));
+						Assert.Contains("127.0.0.1\t" + Environment.MachineName + "\n", File.ReadAllText(folder.Combine("hosts")));
+
+						ServiceFolder.Run("kill", "-TERM " + service.Id, "");
+						Assert.True(service.WaitForExit(20000));
+					}
+					finally
+					{
+						if (!service.HasExited)
+						{
+							service.Kill();
+						}
+					}
+				}
+				Assert.Contains("Monitoring stopped", File.ReadAllText(folder.Combine("Logs/TraceExpertSystem.log")));
+			}
+		}
+
+		private static string Read(StringBuilder output)
+		{
+			lock (output)
+			{
+				return output.ToString();
+			}
+		}
+	}
+}
