@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using LANRITOR.Setup;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -60,7 +61,8 @@ namespace MWExpertSystem.Tests
 		/// </summary>
 		public void InstallKey(params string[] namesAndValues)
 		{
-			string key = Combine("reg/LocalMachine/software/quaveno/mwexpertsystem");
+			// Mono keeps a key in a folder of the key's path, in lower case.
+			string key = Combine("reg/LocalMachine/" + LanritorOMInstallRegistryReader.InstallKey.ToLowerInvariant().Replace('\\', '/'));
 			Directory.CreateDirectory(key);
 			StringBuilder values = new StringBuilder("<values>\n");
 			for (int i = 0; i < namesAndValues.Length; i += 2)
