@@ -26,7 +26,8 @@ namespace MWExpertSystem.Tests
 			Directory.CreateDirectory(Dir);
 			if (copyBuild)
 			{
-				foreach (string file in Directory.GetFiles(BuildOutput))
+				// The build folder's own database, left by a run from the README, is not copied.
+				foreach (string file in Directory.GetFiles(BuildOutput).Where(f => Path.GetFileName(f) != "MWData.db"))
 				{
 					File.Copy(file, Combine(Path.GetFileName(file)));
 				}
