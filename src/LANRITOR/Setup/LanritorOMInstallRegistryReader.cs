@@ -43,7 +43,7 @@ namespace LANRITOR.Setup
 		/// <summary>
 		/// The string value of that name under the install key, empty when it is missing.
 		/// </summary>
-		private static string ReadValue(string name)
+		internal static string ReadValue(string name)
 		{
 			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(InstallKey))
 			{

@@ -2,7 +2,6 @@
 
 using System;
 using LANRITOR.Setup;
-using Microsoft.Win32;
 
 #endregion
 
@@ -15,11 +14,7 @@ namespace Midalin.MW.OM.Business.Common
 		/// </summary>
 		public static bool IsOML()
 		{
-			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(LanritorOMInstallRegistryReader.InstallKey))
-			{
-				string isOML = key == null ? null : key.GetValue("IsOML") as string;
-				return string.Equals(isOML, "true", StringComparison.OrdinalIgnoreCase);
-			}
+			return string.Equals(LanritorOMInstallRegistryReader.ReadValue("IsOML"), "true", StringComparison.OrdinalIgnoreCase);
 		}
 	}
 }
