@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using LANRITOR.DataAccess.Sql;
 using Midalin.MW.OM.DataAccess;
 using Xunit;
 
@@ -18,8 +17,7 @@ namespace MWExpertSystem.Tests
 		public RegistrationTests()
 		{
 			folder.CreateDatabase("");
-			ConnectionStringProvider.CurrentProvider = new DefaultConnectionStringProvider(
-				"Data Source=" + folder.Database + ";FailIfMissing=True;BinaryGUID=False", "Mono.Data.Sqlite");
+			folder.UseDatabase();
 			File.Delete(serviceCenterFile);
 		}
 

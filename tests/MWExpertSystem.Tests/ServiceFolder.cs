@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using LANRITOR.DataAccess.Sql;
 using LANRITOR.Setup;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -50,6 +51,15 @@ namespace MWExpertSystem.Tests
 		public void CreateDatabase(string sql)
 		{
 			Sqlite(File.ReadAllText(Path.Combine(BuildOutput, "MWData.sql")) + sql);
+		}
+
+		/// <summary>
+		/// Points the in-process data access at this folder's database.
+		/// </summary>
+		public void UseDatabase()
+		{
+			ConnectionStringProvider.CurrentProvider = new DefaultConnectionStringProvider(
+				"Data Source=" + Database + ";FailIfMissing=True;BinaryGUID=False", "Mono.Data.Sqlite");
 		}
 
 		public string Sqlite(string sql)

@@ -1,4 +1,3 @@
-using LANRITOR.DataAccess.Sql;
 using Xunit;
 
 namespace MWExpertSystem.Tests
@@ -12,8 +11,7 @@ namespace MWExpertSystem.Tests
 			using (LogCapture log = new LogCapture())
 			{
 				folder.CreateDatabase("");
-				ConnectionStringProvider.CurrentProvider = new DefaultConnectionStringProvider(
-					"Data Source=" + folder.Database + ";FailIfMissing=True;BinaryGUID=False", "Mono.Data.Sqlite");
+				folder.UseDatabase();
 
 				WatchMwData.CheckDbNow();
 
