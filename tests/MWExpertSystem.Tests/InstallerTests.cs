@@ -21,15 +21,29 @@ namespace MWExpertSystem.Tests
 		private XmlDocument Install(params string[] installKey)
 		{
 			folder.InstallKey(installKey);
-			StringBuilder output = new StringBuilder();
-			using (var installutil = folder.StartMono("/usr/lib/mono/4.5/installutil.exe MWExpertSystem.exe", output))
-			{
-				Assert.True(installutil.WaitForExit(60000), output.ToString());
-				Assert.Equal(0, installutil.ExitCode);
-			}
+			Run("mono", "/usr/lib/mono/4.5/installutil.exe MWExpertSystem.exe");
 			XmlDocument config = new XmlDocument();
 			config.Load(folder.Combine("MWExpertSystem.exe.config"));
 			return config;
+		}
+
+		/// <summary>
+		/// The README's line that runs an installer step under Mono.
+		/// </summary>
+		private void RunStep(string step)
+		{
+			Run("csharp", "-r:MWExpertSystem.exe -e \"new Midalin.MW.OM.MWExpertSystem.Business.OMExpertSystem.ProjectInstaller()."
+				+ step + "(new System.Collections.Hashtable());\"");
+		}
+
+		private void Run(string file, string arguments)
+		{
+			StringBuilder output = new StringBuilder();
+			using (var process = folder.Start(file, arguments, output))
+			{
+				Assert.True(process.WaitForExit(60000), output.ToString());
+				Assert.Equal(0, process.ExitCode);
+			}
 		}
 
 		private static string Attribute(XmlDocument config, string xpath)
@@ -64,6 +78,20 @@ namespace MWExpertSystem.Tests
 			Assert.Equal("System.Data.SqlServerCe.3.5.1.50", Attribute(config, "//connectionStrings/add[@name='MWData']/@providerName"));
 			Assert.Equal("System.Data.SqlClient", Attribute(config, "//connectionStrings/add[@name='MWDataSql']/@providerName"));
 			Assert.Equal("http", Attribute(config, "//MW/Antivirus/add[@key='AvPolicyServiceSchema']/@value"));
+		}
+
+		[Fact]
+		public void UninstallDeletesTheConfigButNotOnAnUpgradeAndRollbackDeletesIt()
+		{
+			Install("LanritorInstallType", "FRESH", "Path", RootPath);
+			RunStep("Uninstall");
+			Assert.False(File.Exists(folder.Combine("MWExpertSystem.exe.config")));
+
+			Install("LanritorInstallType", "UPGRADE", "Path", RootPath);
+			RunStep("Uninstall");
+			Assert.True(File.Exists(folder.Combine("MWExpertSystem.exe.config")));
+			RunStep("Rollback");
+			Assert.False(File.Exists(folder.Combine("MWExpertSystem.exe.config")));
 		}
 
 		public void Dispose()

@@ -85,7 +85,15 @@ namespace MWExpertSystem.Tests
 
 		public Process StartMono(string arguments, StringBuilder output)
 		{
-			ProcessStartInfo start = new ProcessStartInfo("mono", arguments);
+			return Start("mono", arguments, output);
+		}
+
+		/// <summary>
+		/// Starts the file in this folder, with this folder's registry and hosts file.
+		/// </summary>
+		public Process Start(string file, string arguments, StringBuilder output)
+		{
+			ProcessStartInfo start = new ProcessStartInfo(file, arguments);
 			start.WorkingDirectory = Dir;
 			start.UseShellExecute = false;
 			start.RedirectStandardOutput = true;
