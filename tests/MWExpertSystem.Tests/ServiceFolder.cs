@@ -17,8 +17,14 @@ namespace MWExpertSystem.Tests
 	/// </summary>
 	internal sealed class ServiceFolder : IDisposable
 	{
-		public static readonly string BuildOutput = typeof(ServiceFolder).Assembly
-			.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "BuildOutput").Value;
+		public static readonly string BuildOutput = Metadata("BuildOutput");
+
+		public static readonly string Stubs = Metadata("Stubs");
+
+		private static string Metadata(string key)
+		{
+			return typeof(ServiceFolder).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == key).Value;
+		}
 
 		public readonly string Dir = Path.Combine(Path.GetTempPath(), "mwes-" + Guid.NewGuid().ToString("N"));
 

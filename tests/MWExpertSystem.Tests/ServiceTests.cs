@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace MWExpertSystem.Tests
@@ -59,6 +60,48 @@ namespace MWExpertSystem.Tests
 					}
 				}
 				Assert.Contains("Monitoring stopped", File.ReadAllText(folder.Combine("Logs/TraceExpertSystem.log")));
+			}
+		}
+
+		[Fact]
+		public async Task KillProcessTreeEndsTheTreeThroughTaskkill()
+		{
+			string path = Environment.GetEnvironmentVariable("PATH");
+			Environment.SetEnvironmentVariable("PATH", ServiceFolder.Stubs + ":" + path);
+			ProcessStartInfo start = new ProcessStartInfo("sh", "-c \"sleep 60 & echo $!; sleep 60 & echo $!; wait\"");
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			using (LogCapture log = new LogCapture())
+			using (Process tree = Process.Start(start))
+			{
+				try
+				{
+					new Main();
+					string[] pids = { tree.StandardOutput.ReadLine(), tree.StandardOutput.ReadLine(), tree.Id.ToString() };
+
+					Main.KillProcessTree(tree.Id);
+
+					// The sleeping children hold the shell's stdout open until they end too.
+					Task<string> rest = tree.StandardOutput.ReadToEndAsync();
+					Assert.Same(rest, await Task.WhenAny(rest, Task.Delay(10000)));
+					Assert.Contains("taskkill PID " + tree.Id + " returned with the following: StandartOut: ", log.Text);
+					foreach (string pid in pids)
+					{
+						Assert.Contains("SUCCESS: ended process " + pid + "\n", log.Text);
+					}
+
+					tree.WaitForExit();
+					Main.KillProcessTree(tree.Id);
+					Assert.Contains("StandardError ERROR: no process with PID " + tree.Id, log.Text);
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("PATH", path);
+					if (!tree.HasExited)
+					{
+						tree.Kill();
+					}
+				}
 			}
 		}
 
