@@ -7,19 +7,23 @@ using log4net.Repository.Hierarchy;
 namespace MWExpertSystem.Tests
 {
 	/// <summary>
-	/// Captures what the loggers of the MWExpertSystem namespace write while it is open. It hangs
-	/// on that namespace's logger, which the configuration does not name, so that a reload of the
-	/// configuration (it is watched) does not remove it.
+	/// Captures what the loggers of the MWExpertSystem namespace (or of the namespaces given) write
+	/// while it is open. It hangs on those namespaces' loggers, which the configuration does not
+	/// name, so that a reload of the configuration (it is watched) does not remove it.
 	/// </summary>
 	internal sealed class LogCapture : IDisposable
 	{
 		private readonly MemoryAppender appender = new MemoryAppender();
-		private readonly Logger logger;
+		private readonly Logger[] loggers;
 
-		public LogCapture()
+		public LogCapture(params string[] namespaces)
 		{
-			logger = (Logger)LogManager.GetLogger(typeof(Main).Assembly, "MWExpertSystem").Logger;
-			logger.AddAppender(appender);
+			loggers = (namespaces.Length == 0 ? new[] { "MWExpertSystem" } : namespaces)
+				.Select(name => (Logger)LogManager.GetLogger(typeof(Main).Assembly, name).Logger).ToArray();
+			foreach (Logger logger in loggers)
+			{
+				logger.AddAppender(appender);
+			}
 		}
 
 		public string Text
@@ -29,7 +33,10 @@ namespace MWExpertSystem.Tests
 
 		public void Dispose()
 		{
-			logger.RemoveAppender(appender);
+			foreach (Logger logger in loggers)
+			{
+				logger.RemoveAppender(appender);
+			}
 		}
 	}
 }
