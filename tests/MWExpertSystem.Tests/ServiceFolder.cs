@@ -89,11 +89,6 @@ namespace MWExpertSystem.Tests
 			File.WriteAllText(Path.Combine(key, "values.xml"), values.Append("</values>\n").ToString());
 		}
 
-		public Process StartMono(string arguments, StringBuilder output)
-		{
-			return Start("mono", arguments, output);
-		}
-
 		/// <summary>
 		/// Starts the file in this folder, with this folder's registry and hosts file.
 		/// </summary>

@@ -28,7 +28,7 @@ namespace MWExpertSystem.Tests
 				File.WriteAllText(folder.Combine("hosts"), "127.0.0.1\tlocalhost\n");
 
 				StringBuilder output = new StringBuilder();
-				using (Process service = folder.StartMono("MWExpertSystem.exe", output))
+				using (Process service = folder.Start("mono", "MWExpertSystem.exe", output))
 				{
 					try
 					{
