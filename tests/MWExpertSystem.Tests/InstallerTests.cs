@@ -41,7 +41,7 @@ namespace MWExpertSystem.Tests
 			StringBuilder output = new StringBuilder();
 			using (var process = folder.Start(file, arguments, output))
 			{
-				Assert.True(process.WaitForExit(60000), output.ToString());
+				Assert.True(process.WaitForExit(60000), ServiceFolder.Read(output));
 				Assert.Equal(0, process.ExitCode);
 			}
 		}

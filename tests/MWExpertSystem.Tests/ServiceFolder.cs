@@ -110,6 +110,17 @@ namespace MWExpertSystem.Tests
 			return process;
 		}
 
+		/// <summary>
+		/// What Start's output holds so far.
+		/// </summary>
+		public static string Read(StringBuilder output)
+		{
+			lock (output)
+			{
+				return output.ToString();
+			}
+		}
+
 		public static string Run(string file, string arguments, string input)
 		{
 			ProcessStartInfo start = new ProcessStartInfo(file, arguments);

@@ -32,11 +32,11 @@ namespace MWExpertSystem.Tests
 				{
 					try
 					{
-						for (int i = 0; i < 600 && !Read(output).Contains("AddLoopBack() Succeeded"); i++)
+						for (int i = 0; i < 600 && !ServiceFolder.Read(output).Contains("AddLoopBack() Succeeded"); i++)
 						{
 							Thread.Sleep(100);
 						}
-						string started = Read(output);
+						string started = ServiceFolder.Read(output);
 						Assert.Contains("AddLoopBack() Succeeded", started);
 						foreach (string component in new[] { "Asset.AssetMonitoringComponent", "Bandwidth.BandwidthMonitoringComponent",
 							"SnmpCounter.SnmpCounterMonitoringComponent", "Snmp.SnmpTrapMonitoringComponent", "Syslog.SyslogMonitoringComponent" })
@@ -102,14 +102,6 @@ namespace MWExpertSystem.Tests
 						tree.Kill();
 					}
 				}
-			}
-		}
-
-		private static string Read(StringBuilder output)
-		{
-			lock (output)
-			{
-				return output.ToString();
 			}
 		}
 	}
