@@ -248,6 +248,9 @@ namespace MWExpertSystem
             string err = process.StandardError.ReadToEnd() ?? string.Empty;
 
             process.WaitForExit();
+            process.StandardOutput.Close();
+            process.StandardError.Close();
+            process.Close();
 
             logger.Info("taskkill PID " + processId + " returned with the following: StandartOut: " + output + " -- StandardError " + err);
         }
@@ -432,6 +435,7 @@ namespace MWExpertSystem
                             "OMSilentRegistration");
                         Process installManager = Process.Start(startInfo);
                         installManager.WaitForExit();
+                        installManager.Close();
 
                         registered = Midalin.MW.OM.DataAccess.OMCommonDataProvider.GetValueFromMWConfig("Registered");
                         if (string.IsNullOrEmpty(registered) || registered.Equals("false", StringComparison.OrdinalIgnoreCase))
@@ -446,6 +450,7 @@ namespace MWExpertSystem
                     {
                         Thread.Sleep(180000);
                         logger.Warn("OM is not registered yet. MWInstallManager.exe is still running.");
+                        registered = Midalin.MW.OM.DataAccess.OMCommonDataProvider.GetValueFromMWConfig("Registered");
                     }
                 }
 

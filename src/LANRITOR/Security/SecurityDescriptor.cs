@@ -10,13 +10,13 @@ namespace LANRITOR.Security
 	public static class SecurityDescriptor
 	{
 		/// <summary>
-		/// Grants the account modify rights on the folder, inherited by what it holds.
+		/// Grants the account read rights on the folder, inherited by what it holds.
 		/// </summary>
 		public static void SetFolerSecurity(string path, string account)
 		{
 			DirectoryInfo folder = new DirectoryInfo(path);
 			DirectorySecurity security = folder.GetAccessControl();
-			security.AddAccessRule(new FileSystemAccessRule(account, FileSystemRights.Modify,
+			security.AddAccessRule(new FileSystemAccessRule(account, FileSystemRights.ReadAndExecute,
 				InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.None,
 				AccessControlType.Allow));
 			folder.SetAccessControl(security);

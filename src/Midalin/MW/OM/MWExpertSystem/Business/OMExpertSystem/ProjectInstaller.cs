@@ -104,9 +104,10 @@ namespace Midalin.MW.OM.MWExpertSystem.Business.OMExpertSystem
 				serviceProcessInstaller1.Account = ServiceAccount.LocalSystem;
 
 				//Stop the exiting MWExpertSystem service
+				ServiceController sc = null;
 				try
 				{
-					ServiceController sc = new ServiceController("MWExpertSystem", ".");
+					sc = new ServiceController("MWExpertSystem", ".");
 					if (sc != null && (sc.Status == ServiceControllerStatus.Running))
 					{
 						sc.Stop();
@@ -138,6 +139,11 @@ namespace Midalin.MW.OM.MWExpertSystem.Business.OMExpertSystem
 				{
 					LanritorSetupInstaller.WriteLogEntry("Unable to stop MWExpertSystem service. " + exc.Message, EventLogEntryType.Error);
 					// continue with upgrade
+				}
+				finally
+				{
+					if (sc != null)
+						sc.Dispose();
 				}
 
 				// Update the service to run under LocalSystem
@@ -183,7 +189,7 @@ namespace Midalin.MW.OM.MWExpertSystem.Business.OMExpertSystem
 					System.IO.Directory.CreateDirectory(strPath);
 				}
 
-				//Give Everyone account Read Write access
+				//Give Everyone account Read access
 				GrantEveryoneAccessForFolder(strPath);
 			}
 			catch (Exception exc)
@@ -747,7 +753,7 @@ namespace Midalin.MW.OM.MWExpertSystem.Business.OMExpertSystem
 			}
 			catch (Exception exc)
 			{
-				string currError = exc.Source.ToString() + " Unable to set security permissions on " + strPath + " for Everyone account Configure the permissions manually, granting read and write access to Everyone." + exc.Message;
+				string currError = exc.Source.ToString() + " Unable to set security permissions on " + strPath + " for Everyone account Configure the permissions manually, granting read access to Everyone." + exc.Message;
 
 				LanritorSetupInstaller.WriteLogEntry(currError, EventLogEntryType.Warning);
 			}	
