@@ -12,7 +12,7 @@ namespace LANRITOR.Security
 		/// <summary>
 		/// Grants the account read rights on the folder, inherited by what it holds.
 		/// </summary>
-		public static void SetFolerSecurity(string path, string account)
+		public static void SetFolderSecurity(string path, string account)
 		{
 			DirectoryInfo folder = new DirectoryInfo(path);
 			DirectorySecurity security = folder.GetAccessControl();

@@ -199,7 +199,7 @@ namespace Midalin.MW.OM.MWExpertSystem.Business.OMExpertSystem
 
 			// Keys are declared outside the try block so the finally block can close whichever
 			// ones were opened.
-			RegistryKey LocalMachine, SystemKey, CurrentControlSet, Services, subServices = null, Parameters = null;;
+			RegistryKey LocalMachine, SystemKey, CurrentControlSet, Services, subServices = null, Parameters = null;
 			LocalMachine = SystemKey = CurrentControlSet = Services = subServices = null;
 			// Add aditional info to the registry
 			// Otherwise Add the new service keys to the registry
@@ -749,7 +749,7 @@ namespace Midalin.MW.OM.MWExpertSystem.Business.OMExpertSystem
 				//Get the account name for the Everyone SID
 				System.Security.Principal.NTAccount everyOneAccount = (System.Security.Principal.NTAccount)everyone.Translate(typeof(System.Security.Principal.NTAccount));
 
-				SecurityDescriptor.SetFolerSecurity(strPath, everyOneAccount.Value);
+				SecurityDescriptor.SetFolderSecurity(strPath, everyOneAccount.Value);
 			}
 			catch (Exception exc)
 			{
