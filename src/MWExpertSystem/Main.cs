@@ -177,22 +177,19 @@ namespace MWExpertSystem
                 {
                     string processCommandLine = Convert.ToString(process["CommandLine"]);
                     int processId = Convert.ToInt32(process["ProcessID"]);
-                    // Upper-case the command line so the matches below ignore case. The split
-                    // literals still join into plain uppercase words, for example "MWAUTOMATI" +
-                    // "ONRUNNER" becomes MWAUTOMATIONRUNNER.
+                    // Upper-case the command line so the matches below ignore case.
                     string commandLine = processCommandLine.ToUpper();
                     bool lplControlledProcess = commandLine.Contains("REMCOM")
                                                 || commandLine.Contains(
                                                     "ONSITE MANAGER\\SCRIPTS")
                                                 || commandLine.Contains("BIN\\MONITORS")
                                                 || commandLine.Contains("LPISCRIPTS")
-                                                || commandLine.Contains("MWAUTOMATI" +
-                                                                        "ONRUNNER");
+                                                || commandLine.Contains("MWAUTOMATIONRUNNER");
 
                     if (lplControlledProcess)
                     {
                         logger.InfoFormat(
-                            "CleanUpChildProcessesLaunchedByOM: Process found. ID " + "= {0}. " + "CommandLine = {1}.",
+                            "CleanUpChildProcessesLaunchedByOM: Process found. ID = {0}. CommandLine = {1}.",
                             processId,
                             processCommandLine);
                         // A process can exit between the WMI query and the kill. That failure is
@@ -204,7 +201,7 @@ namespace MWExpertSystem
                             {
                                 processToKill.Kill();
                                 logger.InfoFormat(
-                                    "CleanUpChildProcessesLaunchedByOM: Successful" + "ly kill process {0}.",
+                                    "CleanUpChildProcessesLaunchedByOM: Successfully kill process {0}.",
                                     processId);
                             }
                         }
@@ -389,7 +386,7 @@ namespace MWExpertSystem
                 catch (Exception e)
                 {
                     attempts++;
-                    logger.Warn("The attempt to connect to the DB on service initialization failed. Retrying in 10 " + "seconds. Attempt count: " + attempts +  ". Error message was: " + e);
+                    logger.Warn("The attempt to connect to the DB on service initialization failed. Retrying in 10 seconds. Attempt count: " + attempts +  ". Error message was: " + e);
                     Thread.Sleep(10000);
                 }
             }
@@ -543,7 +540,7 @@ namespace MWExpertSystem
                 // if enough memory is not available for the OM to proceed, lets stop it from running
                 if (e.ExceptionObject is OutOfMemoryException)
                 {
-                    Environment.Exit(1); ;
+                    Environment.Exit(1);
                 }
                 else if (e.ExceptionObject is ReflectionTypeLoadException)
                 {
