@@ -352,19 +352,19 @@ namespace MWExpertSystem
 
             logger.Info("MWExpertSystem starting...");
 
-            string conSvrName = ConfigurationManager.ConnectionStrings["MWData"].ProviderName;
-            string conSvrString = ConfigurationManager.ConnectionStrings["MWData"].ConnectionString;
+            string providerName = ConfigurationManager.ConnectionStrings["MWData"].ProviderName;
+            string connectionString = ConfigurationManager.ConnectionStrings["MWData"].ConnectionString;
 
             // An empty provider name falls back to SqlClient. A missing "MWData" entry instead
             // throws a NullReferenceException on the lines above.
-            if (string.IsNullOrEmpty(conSvrName))
+            if (string.IsNullOrEmpty(providerName))
             {
-                conSvrName = "System.Data.SqlClient";
+                providerName = "System.Data.SqlClient";
             }
 
             // Set the connectionstring for the common provider
             LANRITOR.DataAccess.Sql.ConnectionStringProvider.CurrentProvider =
-                new DefaultConnectionStringProvider(conSvrString, conSvrName);
+                new DefaultConnectionStringProvider(connectionString, providerName);
 
             // An instance of this class listens out for log entries and logs them
             OMLogger.Instance.Listeners.Add(new MwLogEntryTraceListener());
@@ -645,10 +645,10 @@ namespace MWExpertSystem
                         logger.Error("Unable to register with the Service Center - RegisterAgent response ErrorMessage: " + errorMessages);
                     }
                 }
-                catch (Exception regex)
+                catch (Exception registerException)
                 {
                     status = false;
-                    logger.Error("Unable to register with the Service Center - RegisterAgent Exception: " + regex.ToString());
+                    logger.Error("Unable to register with the Service Center - RegisterAgent Exception: " + registerException.ToString());
                 }
 
                 Midalin.MW.OM.DataAccess.OMCommonDataProvider.SetValueInMWConfig("CustomerGuid", customerGuid.ToString());
