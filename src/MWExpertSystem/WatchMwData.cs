@@ -41,7 +41,7 @@ namespace MWExpertSystem
 		// Check for VistaDB Exceptions
 		private static bool vistaDBRestartEnabled = false;
 		private static TimeSpan? vistaDBRestartInterval = null;
-		private static long oldVistaDBlExceptionCount = 0;
+		private static long oldVistaDBExceptionCount = 0;
 		private static long newVistaDBExceptionCount = 0;
 		/// <summary>
 		/// Stays 0 when VistaDBExceptionThreshold is absent, so any new exception in an interval
@@ -211,32 +211,32 @@ namespace MWExpertSystem
 
 			if (logger.IsDebugEnabled)
 			{
-				logger.DebugFormat("CheckForTooManySqlExceptions: oldVistaDBlExceptionCount({0}) newVistaDBExceptionCount({1}) vistaDBExceptionThreshold({2})", oldVistaDBlExceptionCount, newVistaDBExceptionCount, vistaDBExceptionThreshold);
+				logger.DebugFormat("CheckForTooManySqlExceptions: oldVistaDBlExceptionCount({0}) newVistaDBExceptionCount({1}) vistaDBExceptionThreshold({2})", oldVistaDBExceptionCount, newVistaDBExceptionCount, vistaDBExceptionThreshold);
 			}
 
 			// If the counter went backwards it is treated as having wrapped past long.MaxValue,
 			// and the delta is measured through the wrap.
-			if (oldVistaDBlExceptionCount > newVistaDBExceptionCount)
+			if (oldVistaDBExceptionCount > newVistaDBExceptionCount)
 			{
 				// this is the case of overFold
-				exceptionDelta = long.MaxValue - oldVistaDBlExceptionCount + newVistaDBExceptionCount;
+				exceptionDelta = long.MaxValue - oldVistaDBExceptionCount + newVistaDBExceptionCount;
 			}
 			else
 			{
-				exceptionDelta = (newVistaDBExceptionCount - oldVistaDBlExceptionCount);
+				exceptionDelta = (newVistaDBExceptionCount - oldVistaDBExceptionCount);
 			}
 
 			// The threshold is strict: a delta equal to it does not stop the service.
 			if (exceptionDelta > vistaDBExceptionThreshold)
 			{
-				logger.ErrorFormat("CheckForTooManySqlExceptions: sqlException error threshold exceed {0}  stopping)", newVistaDBExceptionCount - oldVistaDBlExceptionCount);
+				logger.ErrorFormat("CheckForTooManySqlExceptions: sqlException error threshold exceed {0}  stopping)", newVistaDBExceptionCount - oldVistaDBExceptionCount);
 				// A distinct exit code separates a stop for too many database exceptions from the
 				// unreachable or scheduled exit code 55.
 				Environment.Exit(146621);
 			}
 			// The baseline moves only when the threshold was not exceeded, so each interval is
 			// measured on its own.
-			oldVistaDBlExceptionCount = newVistaDBExceptionCount;
+			oldVistaDBExceptionCount = newVistaDBExceptionCount;
 		}
 	}
 }
