@@ -41,7 +41,7 @@ namespace MWExpertSystem
                 }
                 else
                 {
-                    logger.Debug($"AddLoopBackEntryForMacDM - AddLoopBack() Succeeded");
+                    logger.Debug("AddLoopBackEntryForMacDM - AddLoopBack() Succeeded");
                 }
             }
             catch (Exception e)
